@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+public enum AudioPickSubItemMode
+{
+   Disabled,
+   Random,
+   RandomNotSameTwice,
+   Sequence,
+   SequenceWithRandomStart,
+   AllSimultaneously,
+   TwoSimultaneously,
+   StartLoopSequenceWithFirst,
+   RandomNotSameTwiceOddsEvens
+}

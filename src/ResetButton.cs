@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class ResetButton : MonoBehaviour
+{
+    /// <summary>
+    /// Reloads scene 0; which panel opens depends on EndOfRound.panelToLoadOnRestart as last set.
+    /// </summary>
+    public void Reset()
+    {
+        SceneManager.LoadScene(0);
+    }
+}

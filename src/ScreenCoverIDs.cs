@@ -1,0 +1,8 @@
+public enum ScreenCoverIDs
+{
+   Main,
+   Scene,
+   TopGlow,
+   Vignette,
+   Length
+}
