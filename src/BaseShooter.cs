@@ -19,7 +19,9 @@ public class BaseShooter : MonoBehaviour
 		LEFT,
 		RIGHT,
 
-		BEHIND
+		BEHIND,
+
+		TOTAL
 	}
 
 	private const float TARGET_UPDATE_TICK_RATE = 0.0f;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using ProceduralSystem;
-using RoadSystem;
 
 public class EnemyCar : BaseCar
 {
@@ -167,6 +165,9 @@ public class EnemyCar : BaseCar
 
     public override void OnDeath(bool a_stop)
     {
+        if (isDead)
+            return;
+
         deathDirection = root.position.x - player.root.position.x > 0 ? 1 : -1;
 
         ExperienceManager.instance.AddExperience(experienceGain.value);

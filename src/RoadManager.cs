@@ -403,13 +403,13 @@ public class RoadManager : MonoBehaviour {
 				}
 
 				GameObject newBridge = Instantiate(bridgeMiddleSegment);
-				TrackSegment newTrackSegment2 = newBridge.GetComponent<TrackSegment>();
+				TrackSegment newBridgeSegment = newBridge.GetComponent<TrackSegment>();
 				newBridge.transform.position = spawnPos;
 				newBridge.transform.rotation = lastSegment.transform.rotation;
 				if (a_lastSegment == null) {
-					existingTrackSegments.Add(newTrackSegment2);
+					existingTrackSegments.Add(newBridgeSegment);
 				}
-				return newTrackSegment2;
+				return newBridgeSegment;
 			}
 
 		

@@ -230,8 +230,8 @@ public class ShootModeManager : MonoBehaviour {
         CameraManager.instance.aimPoint.localPosition = introAimPointDefaultOffset;
         CameraManager.instance.SetCameraSpeed(cameraSpeed);
         CameraManager.instance.SetBridgeSceneColors(introDuration);
-        ScreenCover.Instances[(int)ScreenCoverType.Vignette].FadeOn(introDuration, CameraManager.instance.bridgeVignetteColor);
-        ScreenCover.Instances[(int)ScreenCoverType.Effect].FadeOn(introDuration, CameraManager.instance.bridgeGlowColor);
+        ScreenCover.Instances[(int)ScreenCoverIDs.Vignette].FadeOn(introDuration, CameraManager.instance.bridgeVignetteColor);
+        ScreenCover.Instances[(int)ScreenCoverIDs.TopGlow].FadeOn(introDuration, CameraManager.instance.bridgeGlowColor);
         PanelManager.Instance.EnableOnlyScreens(new List<PanelID>() { 
             PanelID.Revive, 
             PanelID.HUD
@@ -264,7 +264,7 @@ public class ShootModeManager : MonoBehaviour {
 
         Player.instance.bodyAnimator.SetFloat("RoadRoughness", 0f);
         foreach (Shooter item in Player.instance.shooters) {
-            if (item.targetDirection == Shooter.ShootDirection.Backward) {
+            if (item.targetDirection == BaseShooter.TargetDirection.BEHIND) {
                 item.character.characterAnimator.SetTrigger("Drive");
             }
         }
@@ -367,7 +367,7 @@ public class ShootModeManager : MonoBehaviour {
             RotateCannon();
 
             for (int x = 0; x < Player.instance.shooters.Length; x++) {
-                if (Player.instance.shooters[x].targetDirection == Shooter.ShootDirection.Backward) {
+                if (Player.instance.shooters[x].targetDirection == BaseShooter.TargetDirection.BEHIND) {
                     Player.instance.shooters[x].character.aimIK.solver.IKPositionWeight = 0;
                 }
             }
@@ -430,7 +430,7 @@ public class ShootModeManager : MonoBehaviour {
         RoadManager.instance.collisionDistance = 0f;
         shooter.SwitchWeapons(shooterWeaponToUse);
         foreach (Shooter item in Player.instance.shooters) {
-            if (item.targetDirection == Shooter.ShootDirection.Backward) {
+            if (item.targetDirection == BaseShooter.TargetDirection.BEHIND) {
                 item.character.characterAnimator.SetTrigger("Normal");
             }
         }
@@ -444,8 +444,8 @@ public class ShootModeManager : MonoBehaviour {
         EnemyManager.instance.spawnDistanceFromPlayer = initialEnemySpawnDistance;
 
         CameraManager.instance.SetForestSceneColors(1.5f);
-        ScreenCover.Instances[(int)ScreenCoverType.Vignette].FadeOff(1.5f, CameraManager.instance.forestVignetteColor);
-        ScreenCover.Instances[(int)ScreenCoverType.Effect].FadeOff(1.5f, CameraManager.instance.forestGlowColor);
+        ScreenCover.Instances[(int)ScreenCoverIDs.Vignette].FadeOff(1.5f, CameraManager.instance.forestVignetteColor);
+        ScreenCover.Instances[(int)ScreenCoverIDs.TopGlow].FadeOff(1.5f, CameraManager.instance.forestGlowColor);
 
         PanelManager.Instance.SwitchToScreen(PanelID.Revive, PanelID.HUD);
     }

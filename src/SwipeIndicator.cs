@@ -165,11 +165,11 @@ public class SwipeIndicator : MonoBehaviour
 
             if(a_left)
             {
-                leftArrow.SetActive(enableNext);
+                leftArrow.gameObject.SetActive(enableNext);
             }
             else
             {
-                rightArrow.SetActive(enableNext);
+                rightArrow.gameObject.SetActive(enableNext);
             }
 
             enableNext = !enableNext;

@@ -1,0 +1,49 @@
+// Test helper: starts scene 0 through the example's own start, with fresh PlayerPrefs and the
+// statics that survive a scene load put back as at launch.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Game
+{
+    public static void Launch(int seed = 0, params (string key, int value)[] prefs)
+    {
+        string file = Path.Combine(Path.GetTempPath(), "getaway-test-" + Guid.NewGuid() + ".txt");
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
+        PlayerPrefs.Reload();
+        foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+        Time.timeScale = 1f;
+        EndOfRound.panelToLoadOnRestart = PanelID.Splash;
+        EndOfRound.restartDifficulty = 0;
+        AudioController.Playing.Clear();
+        AudioController.Played.Clear();
+        Application.LastURL = null;
+        typeof(SwipeManager).GetField("OnSwipeDetected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Engine.Errors.Clear();
+        Program.Start(seed);
+    }
+
+    public static string Run(string command) => Program.Run(command);
+
+    public static void Frames(int n) => Engine.Frames(n);
+
+    /// <summary>Menu, difficulty, intro and both tutorials: the round is running.</summary>
+    public static void StartRound(string difficulty = "Easy")
+    {
+        Assert.Equal("clicked TapToPlay", Run("click TapToPlay"));
+        Assert.Equal("clicked " + difficulty, Run("click " + difficulty));
+        Frames(260);
+        if (Run("click Tutorial_1Close").StartsWith("clicked")) Run("click Tutorial_2Close");
+    }
+
+    public static string[] Panels => PanelManager.Instance.panels.Where(p => p.activeSelf).Select(p => p.name).ToArray();
+
+    public static string Text(string name) => Engine.Find(name)?.GetComponent<UnityEngine.UI.Text>()?.text;
+
+    public static void NoErrors() => Assert.Empty(Engine.Errors.Select(e => e.ToString()));
+}
