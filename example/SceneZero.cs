@@ -103,14 +103,12 @@ public static class SceneZero
         car.root = go.transform;
         car.health = health;
         car.horizontalSpeed = 8f;
-        car.turnRate = 90f;
+        car.turnRate = 60f;
         car.maxTurnAngle = 30f;
         car.bankAmount = 0.5f;
-        car.collisionForce = 2f;
         car.collisionRecoverySpeed = 20f;
         car.maxCollisionTurnAngle = 30f;
-        car.wallCollisionImpact = 4f;
-        car.collisionDamageScale = 1;
+        car.wallCollisionImpact = 1f;
         var body = Obj("Body", go.transform);
         car.rollTarget = body.transform;
         car.bodyAnimator = Anim(body, "Drive");
@@ -336,8 +334,8 @@ public static class SceneZero
         var accessor = Add<CameraIntroAnimatorAccessor>(introRig);
         accessor.animator = Anim(introRig, "Idle", "Intro");
         accessor.animator.clipTrigger = "StartIntro";
-        accessor.animator.clip.Add(new AnimationEvent { time = 2f, functionName = "StartDriving" });
-        accessor.animator.clip.Add(new AnimationEvent { time = 4f, functionName = "EndIntro" });
+        accessor.animator.clip.Add(new AnimationEvent { time = 1f, functionName = "StartDriving" });
+        accessor.animator.clip.Add(new AnimationEvent { time = 3f, functionName = "EndIntro" });
         Add<CameraIntroNotifyReceiver>(introRig);
         var introStart = Obj("IntroStart", null, 0, 8, 30);
         introStart.transform.rotation = Quaternion.Euler(15, 0, 0);

@@ -11,12 +11,14 @@ using Xunit;
 
 static class Game
 {
-    public static void Launch(int seed = 0, params (string key, int value)[] prefs)
+    public static void Launch(int seed = 0, params (string key, object value)[] prefs)
     {
         string file = Path.Combine(Path.GetTempPath(), "getaway-test-" + Guid.NewGuid() + ".txt");
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
         PlayerPrefs.Reload();
-        foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+        foreach (var (key, value) in prefs)
+            if (value is string text) PlayerPrefs.SetString(key, text);
+            else PlayerPrefs.SetInt(key, (int)value);
         Time.timeScale = 1f;
         EndOfRound.panelToLoadOnRestart = PanelID.Splash;
         EndOfRound.restartDifficulty = 0;
@@ -39,6 +41,17 @@ static class Game
         Assert.Equal("clicked " + difficulty, Run("click " + difficulty));
         Frames(260);
         if (Run("click Tutorial_1Close").StartsWith("clicked")) Run("click Tutorial_2Close");
+    }
+
+    /// <summary>Runs frames until the condition holds; false if it never does within the limit.</summary>
+    public static bool Until(Func<bool> condition, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (condition()) return true;
+            Engine.Frame();
+        }
+        return condition();
     }
 
     public static string[] Panels => PanelManager.Instance.panels.Where(p => p.activeSelf).Select(p => p.name).ToArray();
