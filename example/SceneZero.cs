@@ -102,13 +102,14 @@ public static class SceneZero
         var car = Add<T>(go);
         car.root = go.transform;
         car.health = health;
-        car.horizontalSpeed = 8f;
+        car.horizontalSpeed = 12f;
         car.turnRate = 60f;
         car.maxTurnAngle = 30f;
         car.bankAmount = 0.5f;
-        car.collisionRecoverySpeed = 20f;
-        car.maxCollisionTurnAngle = 30f;
+        car.collisionRecoverySpeed = 60f;
+        car.maxCollisionTurnAngle = 45f;
         car.wallCollisionImpact = 1f;
+        car.collisionDamageScale = 3;
         var body = Obj("Body", go.transform);
         car.rollTarget = body.transform;
         car.bodyAnimator = Anim(body, "Drive");
@@ -447,6 +448,10 @@ public static class SceneZero
         swipe.rightArrow = Add<Image>(Ui("RightArrow", swipe.transform, active: false));
         swipe.turnAheadLeft = Ui("TurnAheadLeft", swipe.transform, active: false);
         swipe.turnAheadRight = Ui("TurnAheadRight", swipe.transform, active: false);
+        Label("LeftArrowLabel", swipe.leftArrow.transform, "<");
+        Label("RightArrowLabel", swipe.rightArrow.transform, ">");
+        Label("TurnAheadLeftLabel", swipe.turnAheadLeft.transform, "TURN AHEAD <");
+        Label("TurnAheadRightLabel", swipe.turnAheadRight.transform, "TURN AHEAD >");
 
         var panels = new GameObject[(int)PanelID.Tutorial_3 + 1];
         for (int i = 0; i < panels.Length; i++) panels[i] = Ui(((PanelID)i).ToString(), canvas.transform);
@@ -484,8 +489,8 @@ public static class SceneZero
             int difficulty = d;
             Btn(new[] { "Easy", "Medium", "Hard" }[d], selector.transform, () => { sounds.Play3DAudio("UI_Start"); TapToPlay.instance.StartGame(difficulty); });
         }
-        selector.mediumLock = Ui("MediumLock", selector.transform);
-        selector.hardLock = Ui("HardLock", selector.transform);
+        selector.mediumLock = Label("MediumLock", selector.transform, "LOCKED").gameObject;
+        selector.hardLock = Label("HardLock", selector.transform, "LOCKED").gameObject;
 
         // Upgrades
         var upgradesScreen = Add<UpgradesScreen>(Ui("UpgradesScreen", Panel(PanelID.Upgrades)));

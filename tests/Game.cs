@@ -34,11 +34,13 @@ static class Game
 
     public static void Frames(int n) => Engine.Frames(n);
 
-    /// <summary>Menu, difficulty, intro and both tutorials: the round is running.</summary>
-    public static void StartRound(string difficulty = "Easy")
+    /// <summary>Menu, difficulty, intro and both tutorials: the round is running. Without traffic
+    /// no oncoming car comes, so that no head-on crash ends a test about something else.</summary>
+    public static void StartRound(string difficulty = "Easy", bool traffic = false)
     {
         Assert.Equal("clicked TapToPlay", Run("click TapToPlay"));
         Assert.Equal("clicked " + difficulty, Run("click " + difficulty));
+        if (!traffic) EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Frames(260);
         if (Run("click Tutorial_1Close").StartsWith("clicked")) Run("click Tutorial_2Close");
     }

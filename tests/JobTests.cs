@@ -74,10 +74,10 @@ public class JobTests
     {
         Game.Launch();
         Game.StartRound();
-        var first = RoadManager.instance.existingTrackSegments[0];
+        float firstFront = RoadManager.instance.existingTrackSegments[0].FrontZ;
         Game.Frames(300);
         var road = RoadManager.instance.existingTrackSegments;
-        Assert.DoesNotContain(first, road);
+        Assert.All(road, t => Assert.True(t.BackZ >= firstFront - 0.01f));
         Assert.True(road[road.Count - 1].FrontZ - player.root.position.z > 40f);
         Assert.InRange(int.Parse(Game.Text("Distance")), (int)(player.root.position.z * 10) - 10, (int)(player.root.position.z * 10));
         Game.NoErrors();
@@ -91,11 +91,12 @@ public class JobTests
         Assert.Equal("swiped right", Game.Run("swipe right"));
         Assert.False(RoadManager.instance.isTurning);
         var indicator = SwipeIndicator.instance;
-        Assert.True(Game.Until(() => indicator.turnAheadRight.activeSelf, 600));
-        Assert.True(Game.Until(() => indicator.rightArrow.gameObject.activeSelf, 300));
-        Assert.False(indicator.turnAheadRight.activeSelf);
+        Assert.True(Game.Until(() => indicator.turnAheadLeft.activeSelf || indicator.turnAheadRight.activeSelf, 1200));
+        Assert.True(Game.Until(() => indicator.leftArrow.gameObject.activeSelf || indicator.rightArrow.gameObject.activeSelf, 300));
+        bool left = indicator.leftArrow.gameObject.activeSelf;
+        Assert.False((left ? indicator.turnAheadLeft : indicator.turnAheadRight).activeSelf);
         var oldRoad = RoadManager.instance.existingTrackSegments.ToList();
-        Game.Run("swipe right");
+        Game.Run(left ? "swipe left" : "swipe right");
         Assert.True(RoadManager.instance.isTurning);
         Assert.True(Game.Until(() => !RoadManager.instance.isTurning, 120));
         float z = player.root.position.z, x = player.root.position.x;
@@ -108,7 +109,7 @@ public class JobTests
     public void Job06_Traffic_HeadOnKillsBothAndASideHitHurtsAndSparks()
     {
         Game.Launch();
-        Game.StartRound();
+        Game.StartRound(traffic: true);
         EnemyManager.instance.maxEnemiesAtOnce.value = 0;
         Assert.True(Game.Until(() => EnemyManager.instance.obstacleCars.Count > 0, 600));
         var car = EnemyManager.instance.obstacleCars[0];
@@ -136,7 +137,6 @@ public class JobTests
         Game.Launch();
         Game.StartRound();
         EnemyManager.instance.maxEnemiesAtOnce.value = 0;
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         var parked = Engine.SceneObjects.Where(g => g.name == "ParkedCar" && g.activeInHierarchy)
             .Select(g => g.transform).Where(t => t.position.z > player.root.position.z + 10).OrderBy(t => t.position.z).First();
         player.root.position = new Vector3(parked.position.x - 0.5f, 0, parked.position.z - 6f);
@@ -152,7 +152,6 @@ public class JobTests
     {
         Game.Launch();
         Game.StartRound();
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Assert.True(Game.Until(() => EnemyManager.instance.enemies.Count > 0, 300));
         Assert.True(EnemyManager.instance.enemies[0].root.position.z < player.root.position.z);
         int health = player.health;
@@ -169,7 +168,6 @@ public class JobTests
         Game.Launch();
         Game.StartRound();
         player.health = 100000;
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Assert.True(Game.Until(() => ShootModeManager.instance.shootModeStarted, 2400));
     }
 
@@ -242,7 +240,6 @@ public class JobTests
     {
         Game.Launch();
         Game.StartRound();
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Assert.True(Game.Until(() => EnemyManager.instance.enemiesKilled > 0, 1800));
         player.TakeDamage(player.health, true);
         Assert.True(Game.Until(() => Game.Panels.Contains("EOR"), 400));

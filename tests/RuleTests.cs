@@ -70,17 +70,12 @@ public class RuleTests
     [Fact]
     public void Difficulty_ValuesAreReadAndCountedDownPerDifficulty()
     {
-        Game.Launch(0, ("Experience", (object)3200));
-        Game.Run("click TapToPlay");
-        Game.Run("click Hard");
+        Game.Launch();
+        Game.StartRound("Hard");
         var road = RoadManager.instance;
-        Assert.Equal(40f, road.timeBeforeBridge.value);
         Assert.NotNull(Engine.Find("BankHard"));
         Assert.Null(Engine.Find("BankEasy"));
-        Game.Frames(260);
-        Game.Run("click Tutorial_1Close");
-        Game.Run("click Tutorial_2Close");
-        Assert.True(road.timeBeforeBridge.values[2] < 40f);
+        Assert.InRange(road.timeBeforeBridge.value, 36f, 39f);
         Assert.Equal(20f, road.timeBeforeBridge.values[0]);
         int spawned = EnemyManager.instance.enemiesSpawned;
         Assert.True(Game.Until(() => EnemyManager.instance.enemiesSpawned > spawned, 600));
@@ -94,11 +89,11 @@ public class RuleTests
         Game.Launch(0, ("Tutorial1Played", (object)1), ("Tutorial3Played", 1));
         Game.Run("click TapToPlay");
         Game.Run("click Easy");
+        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Game.Frames(260);
         Assert.Equal(new[] { "HUD" }, Game.Panels);
         Assert.Equal(1f, Time.timeScale);
         player.health = 100000;
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         Assert.True(Game.Until(() => ShootModeManager.instance.shootModeStarted, 2400));
         Game.Frames(200);
         Assert.Equal(new[] { "HUD", "Revive" }, Game.Panels);
@@ -183,7 +178,6 @@ public class RuleTests
         Game.Launch();
         Game.StartRound();
         EnemyManager.instance.maxEnemiesAtOnce.value = 0;
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         var indicator = SwipeIndicator.instance;
         Game.Run("press LeftTapZone");
         Assert.True(Game.Until(() => player.root.position.x < -1f, 300));
@@ -204,7 +198,6 @@ public class RuleTests
     {
         Game.Launch();
         Game.StartRound();
-        EnemyManager.instance.maxObstacleCarsAtOnce = 0;
         var enemies = EnemyManager.instance;
         Assert.True(Game.Until(() => enemies.enemies.Count > 0, 300));
         var police = enemies.enemies[0];

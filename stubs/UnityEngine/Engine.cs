@@ -40,8 +40,6 @@ namespace UnityEngine
             LoadPending();
         }
 
-        public static bool Building => building;
-
         /// <summary>Marks a built GameObject as a prefab: outside the scene, no messages.</summary>
         public static GameObject Prefab(GameObject go)
         {

@@ -133,7 +133,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentField;
         internal readonly List<Transform> children = new List<Transform>();
@@ -155,17 +155,14 @@ namespace UnityEngine
             set => localRot = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
         public Transform parent { get => parentField; set => SetParent(value); }
         public Transform root => parentField == null ? this : parentField.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public Transform FindChild(string n) => children.FirstOrDefault(c => c.name == n);
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -195,7 +192,6 @@ namespace UnityEngine
             if (dir.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(dir);
         }
 
-        public void LookAt(Transform target) => LookAt(target.position);
         public Vector3 TransformPoint(Vector3 p) => position + rotation * p;
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
     }

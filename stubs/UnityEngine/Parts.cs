@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         internal static double timeAsDouble;
-        public static float time => (float)timeAsDouble;
         public static float fixedTime => (float)timeAsDouble;
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
@@ -34,7 +33,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position, deltaPosition;
         public float deltaTime;
         public TouchPhase phase;
