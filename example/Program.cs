@@ -44,7 +44,7 @@ public static class Program
                 return Engine.Click(w[1]) ? $"clicked {w[1]}" : $"no active button {w[1]}";
             case "press":
             case "release":
-                return Engine.Press(w[1], w[0] == "press") ? $"{w[0]}ed {w[1]}" : $"no active object {w[1]}";
+                return Engine.Press(w[1], w[0] == "press") ? $"{(w[0] == "press" ? "pressed" : "released")} {w[1]}" : $"no active object {w[1]}";
             case "swipe":
                 float dx = w[1] == "left" ? -1 : 1;
                 Drag(new Vector2(Screen.width * (0.5f - 0.2f * dx), Screen.height * 0.5f), new Vector2(dx * Screen.width * 0.4f, 0), 5);

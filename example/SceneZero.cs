@@ -193,6 +193,8 @@ public static class SceneZero
         seg.leftSpline = MakeSpline("LeftSpline", go.transform, Vector3.zero, new Vector3(0, 0, SegmentLength));
         seg.rightSpline = MakeSpline("RightSpline", go.transform, new Vector3(w, 0, 0), new Vector3(w, 0, SegmentLength));
         seg.connectionPoints = new List<TrackSegment.ConnectionPoint>();
+        if (!bridge)
+            seg.obstacleCarSpline = MakeSpline("ObstacleCarLane", go.transform, new Vector3(w * 0.2f, 0, 0), new Vector3(w * 0.2f, 0, SegmentLength));
         return seg;
     }
 

@@ -52,8 +52,7 @@ namespace UnityEngine
         {
             Time.Advance();
             Input.BeginFrame();
-            foreach (var mb in Live().Where(m => !m.started).ToList())
-                if (mb.live && !mb.started) { mb.started = true; Call(mb, "Start"); }
+            StartPending();
             foreach (var mb in Live().ToList())
                 if (mb.live && mb.started) Call(mb, "Update");
             foreach (var c in coroutines.ToList())
@@ -61,6 +60,7 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             DG.Tweening.DOTween.Step(Time.deltaTime);
             Animator.StepAll(Time.deltaTime);
+            StartPending();
             Triggers();
             GUI.BeginPass();
             foreach (var mb in Live().ToList()) if (mb.live) Call(mb, "OnGUI");
@@ -100,6 +100,14 @@ namespace UnityEngine
         }
 
         // ---- lifecycle ----
+
+        /// <summary>Start, once, for live behaviours that have not had it: before Update, and before
+        /// the first trigger message of an object created this frame, as Unity does.</summary>
+        static void StartPending()
+        {
+            foreach (var mb in Live().Where(m => !m.started).ToList())
+                if (mb.live && !mb.started) { mb.started = true; Call(mb, "Start"); }
+        }
 
         static IEnumerable<MonoBehaviour> Live() => components.OfType<MonoBehaviour>().Where(m => m.live);
 
