@@ -8,6 +8,7 @@ public class ResetButton : MonoBehaviour
     /// </summary>
     public void Reset()
     {
+        Time.timeScale = 1;
         SceneManager.LoadScene(0);
     }
 }

@@ -13,7 +13,8 @@ static class Game
 {
     public static void Launch(int seed = 0, params (string key, object value)[] prefs)
     {
-        string file = Path.Combine(Path.GetTempPath(), "getaway-test-" + Guid.NewGuid() + ".txt");
+        string file = Path.Combine(Path.GetTempPath(), "getaway-test-" + Environment.ProcessId + ".txt");
+        File.Delete(file);
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
         PlayerPrefs.Reload();
         foreach (var (key, value) in prefs)

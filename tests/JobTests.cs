@@ -329,6 +329,7 @@ public class JobTests
         Game.Frames(2);
         Assert.True(oldPlayer == null);
         Assert.Equal(new[] { "Splash" }, Game.Panels);
+        Assert.Equal(1f, Time.timeScale);
         Game.NoErrors();
     }
 
