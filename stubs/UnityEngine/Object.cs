@@ -100,7 +100,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.tag == t;
 
         public T GetComponent<T>()

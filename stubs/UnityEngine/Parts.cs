@@ -33,18 +33,17 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public Vector2 position, deltaPosition;
+        public Vector2 position;
         public float deltaTime;
         public TouchPhase phase;
     }
 
-    /// <summary>Input as the host sets it before each frame.</summary>
+    /// <summary>Input as the host sets it before each frame: one finger. The host has no mouse.</summary>
     public static class Input
     {
         public static Touch[] touches { get; private set; } = new Touch[0];
         public static int touchCount => touches.Length;
-        public static Vector3 mousePosition;
-        static bool mouseHeld, mouseWas, mousePrev;
+        public static Vector3 mousePosition => Vector3.zero;
         static Vector2? fingerLast;
         static Vector2? fingerNext;
 
@@ -57,31 +56,17 @@ namespace UnityEngine
             {
                 var pos = fingerNext.Value;
                 var phase = fingerLast == null ? TouchPhase.Began : TouchPhase.Moved;
-                touches = new[] { new Touch { position = pos, deltaPosition = fingerLast == null ? Vector2.zero : pos - fingerLast.Value, deltaTime = Engine.FrameStep, phase = phase } };
+                touches = new[] { new Touch { position = pos, deltaTime = Engine.FrameStep, phase = phase } };
             }
             else if (fingerLast != null)
                 touches = new[] { new Touch { position = fingerLast.Value, deltaTime = Engine.FrameStep, phase = TouchPhase.Ended } };
             else touches = new Touch[0];
             fingerLast = fingerNext;
-            mouseWas = mousePrev;
-            mousePrev = mouseHeld;
-            mouseDelta = pendingDelta;
-            pendingDelta = Vector2.zero;
         }
 
-        public static bool GetMouseButton(int b) => mouseHeld;
-        public static bool GetMouseButtonDown(int b) => mouseHeld && !mouseWas;
-        public static bool GetMouseButtonUp(int b) => !mouseHeld && mouseWas;
-        /// <summary>Host: the mouse's button and position this frame; its move is the axes' value.</summary>
-        public static void SetMouse(bool held, Vector3 position)
-        {
-            pendingDelta += (Vector2)(position - mousePosition);
-            mousePosition = position;
-            mouseHeld = held;
-        }
-
-        static Vector2 mouseDelta, pendingDelta;
-        public static float GetAxis(string axis) => axis == "Mouse X" ? mouseDelta.x : axis == "Mouse Y" ? mouseDelta.y : 0f;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+        public static float GetAxis(string axis) => 0f;
     }
 
     public static class Debug
