@@ -12,7 +12,7 @@ using Width = TrackSegment.WidthType;
 
 public static class SceneZero
 {
-    public const int PlayerLayer = 8, EnemyLayer = 9;
+    const int PlayerLayer = 8, EnemyLayer = 9;
     const float NormalWidth = 12f, ThinWidth = 8f, BridgeWidth = 10f, SegmentLength = 40f;
 
     static GameObject Obj(string name, Transform parent, float x = 0, float y = 0, float z = 0, bool active = true)

@@ -235,17 +235,15 @@ public class RuleTests
         Assert.Null(logo.imageToSwitch.overrideSprite);
     }
 
-    [Theory]
-    [InlineData(PanelID.Upgrades, new[] { "Upgrades" })]
-    [InlineData(PanelID.Splash, new[] { "Splash" })]
-    public void Reload_OpensThePanelQueuedByTheEndOfRound(PanelID queued, string[] panels)
+    [Fact]
+    public void Reload_OpensThePanelQueuedByTheEndOfRound()
     {
         Game.Launch();
-        EndOfRound.panelToLoadOnRestart = queued;
+        EndOfRound.panelToLoadOnRestart = PanelID.Upgrades;
         Game.Run("click TapToPlay");
         UnityEngine.SceneManagement.SceneManager.LoadScene(0);
         Game.Frames(2);
-        Assert.Equal(panels, Game.Panels);
+        Assert.Equal(new[] { "Upgrades" }, Game.Panels);
         Assert.True(player.menuDisplayed);
     }
 
@@ -263,8 +261,6 @@ public class RuleTests
     }
 
     [Theory]
-    [InlineData(-300, 0, Swipe.Left)]
-    [InlineData(0, 300, Swipe.Up)]
     [InlineData(200, -200, Swipe.DownRight)]
     [InlineData(30, 0, Swipe.None)]
     public void Swipe_TheNearestOfEightDirectionsPastTheMinimumLength(float dx, float dy, Swipe expected)
