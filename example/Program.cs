@@ -41,7 +41,8 @@ public static class Program
                 Engine.Frames(int.Parse(w[1]));
                 return $"ran {w[1]} frames";
             case "click":
-                return Engine.Click(w[1]) ? $"clicked {w[1]}" : $"no active button {w[1]}";
+                if (Engine.Click(w[1], out GameObject taker)) return $"clicked {w[1]}";
+                return taker != null ? $"{taker.name} took the tap on {w[1]}" : $"no active button {w[1]}";
             case "press":
             case "release":
                 return Engine.Press(w[1], w[0] == "press") ? $"{(w[0] == "press" ? "pressed" : "released")} {w[1]}" : $"no active object {w[1]}";

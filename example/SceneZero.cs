@@ -485,14 +485,25 @@ public static class SceneZero
         Add<DisableIfNonUS>(Label("ReleaseText", Panel(PanelID.Splash), "COMING SOON").gameObject);
 
         // Difficulty
+        // Side by side on the screen; each lock lies over its button, drawn later, and takes its taps.
         var selector = Add<DifficultySelector>(Ui("DifficultySelector", Panel(PanelID.Difficulty)));
+        var places = new RectTransform[3];
         for (int d = 0; d < 3; d++)
         {
             int difficulty = d;
-            Btn(new[] { "Easy", "Medium", "Hard" }[d], selector.transform, () => { sounds.Play3DAudio("UI_Start"); TapToPlay.instance.StartGame(difficulty); });
+            places[d] = (RectTransform)Btn(new[] { "Easy", "Medium", "Hard" }[d], selector.transform, () => { sounds.Play3DAudio("UI_Start"); TapToPlay.instance.StartGame(difficulty); }).transform;
+            places[d].anchorMin = new Vector2(0.1f + 0.3f * d, 0.4f);
+            places[d].anchorMax = new Vector2(0.3f + 0.3f * d, 0.6f);
         }
-        selector.mediumLock = Label("MediumLock", selector.transform, "LOCKED").gameObject;
-        selector.hardLock = Label("HardLock", selector.transform, "LOCKED").gameObject;
+        GameObject Lock(string name, RectTransform over)
+        {
+            var rect = (RectTransform)Label(name, selector.transform, "LOCKED").transform;
+            rect.anchorMin = over.anchorMin;
+            rect.anchorMax = over.anchorMax;
+            return rect.gameObject;
+        }
+        selector.mediumLock = Lock("MediumLock", places[1]);
+        selector.hardLock = Lock("HardLock", places[2]);
 
         // Upgrades
         var upgradesScreen = Add<UpgradesScreen>(Ui("UpgradesScreen", Panel(PanelID.Upgrades)));

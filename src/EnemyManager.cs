@@ -66,7 +66,12 @@ public class EnemyManager : MonoBehaviour
         }
 
         obstacleCarSpawnTimer -= Time.deltaTime;
-        if (obstacleCarSpawnTimer <= 0f && obstacleCars.Count < maxObstacleCarsAtOnce)
+        // No traffic while shoot mode runs: the cars still on the road are taken off.
+        if (ShootModeManager.instance.shootModeStarted && !ShootModeManager.instance.shootModeFinished)
+        {
+            RemoveAllObstacleCars();
+        }
+        else if (obstacleCarSpawnTimer <= 0f && obstacleCars.Count < maxObstacleCarsAtOnce)
         {
             obstacleCarSpawnTimer = timeBetweenObstacleCarSpawns;
             float spawnZ = player.root.position.z + obstacleCarSpawnDistance;

@@ -419,6 +419,7 @@ public class RoadManager : MonoBehaviour {
 				TrackSegment newTrackSegment = newIntersection.GetComponent<TrackSegment>();
 				newIntersection.transform.position = spawnPos;
 				newIntersection.transform.rotation = lastSegment.transform.rotation;
+				newTrackSegment.UpdateZPositions();
 				if (a_lastSegment == null) {
 					existingTrackSegments.Add(newTrackSegment);
 				}

@@ -21,6 +21,9 @@ public class JobTests
         Assert.Equal(new[] { "Difficulty" }, Game.Panels);
         Assert.NotNull(Engine.Find("MediumLock"));
         Assert.NotNull(Engine.Find("HardLock"));
+        Assert.Equal("MediumLock took the tap on Medium", Game.Run("click Medium"));
+        Game.Frames(10);
+        Assert.Equal(new[] { "Difficulty" }, Game.Panels);
         Game.NoErrors();
     }
 
@@ -175,6 +178,7 @@ public class JobTests
     public void Job08_Bridge_ShootModeAimsFiresHitsAndHandsBackToTheForest()
     {
         DriveToTheBridge();
+        EnemyManager.instance.maxObstacleCarsAtOnce = 2;
         Assert.Equal(new[] { "HUD", "Revive" }, Game.Panels);
         Assert.True(Game.Until(() => Time.timeScale == 0f, 200));
         Assert.Contains("Tutorial_3", Game.Panels);
@@ -191,11 +195,14 @@ public class JobTests
         Game.Frames(90);
         Game.Run("release ShootButton");
         Assert.True(police.health < health);
-        Assert.True(Game.Until(() => ShootModeManager.instance.shootModeFinished, 900));
+        Assert.True(Game.Until(() => ShootModeManager.instance.shootModeFinished || EnemyManager.instance.obstacleCars.Count > 0, 900));
+        Assert.Empty(EnemyManager.instance.obstacleCars);
+        Assert.True(ShootModeManager.instance.shootModeFinished);
         Game.Frames(150);
         Assert.Equal(60f, Camera.main.fieldOfView);
         Assert.Equal(new[] { "HUD" }, Game.Panels);
         Assert.Contains(RoadManager.instance.existingTrackSegments, t => t.forest);
+        Assert.True(Game.Until(() => EnemyManager.instance.obstacleCars.Count > 0, 600));
         Game.NoErrors();
     }
 

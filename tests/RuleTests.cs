@@ -70,7 +70,7 @@ public class RuleTests
     [Fact]
     public void Difficulty_ValuesAreReadAndCountedDownPerDifficulty()
     {
-        Game.Launch();
+        Game.Launch(0, ("Experience", (object)3200));
         Game.StartRound("Hard");
         var road = RoadManager.instance;
         Assert.NotNull(Engine.Find("BankHard"));
@@ -189,7 +189,11 @@ public class RuleTests
         RoadManager.instance.timeBeforeBridge.value = 0f;
         Assert.True(Game.Until(() => RoadManager.instance.existingTrackSegments.Any(t => t.killAtEnd), 300));
         Assert.DoesNotContain(RoadManager.instance.existingTrackSegments, t => t is ShootModeTrackSegment);
+        var intersection = RoadManager.instance.existingTrackSegments.Single(t => t.killAtEnd);
+        Assert.True(Game.Until(() => indicator.rightArrow.gameObject.activeSelf || player.isDead, 900));
+        Assert.False(player.isDead);
         Assert.True(Game.Until(() => player.isDead, 900));
+        Assert.True(player.root.position.z > intersection.FrontZ);
         Assert.Equal(0, player.health);
     }
 

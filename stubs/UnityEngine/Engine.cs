@@ -77,14 +77,34 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> SceneObjects => all.Where(g => g.inScene).ToList();
 
-        /// <summary>Clicks the active button so named; false when there is none.</summary>
-        public static bool Click(string name)
+        /// <summary>Clicks the active button so named where it lies; false when there is none, or when
+        /// the topmost raycast target there, <paramref name="takenBy"/>, is not the button's.</summary>
+        public static bool Click(string name, out GameObject takenBy)
         {
             var b = all.Where(g => g.name == name && g.inScene && g.activeInHierarchy)
                 .Select(g => g.GetComponent<Button>()).FirstOrDefault(x => x != null && x.enabled);
-            if (b == null) return false;
+            takenBy = b == null ? null : TopmostAt(b.transform as RectTransform);
+            if (b == null || takenBy != null && takenBy.transform.GetComponentInParent<Button>() != b) return false;
             Guard(() => b.onClick.Invoke());
             return true;
+        }
+
+        /// <summary>The last drawn active Graphic (a raycast target) whose anchors, taken as a screen
+        /// rect, hold the centre of the given rect; null when the rect has no area or nothing is there.</summary>
+        static GameObject TopmostAt(RectTransform place)
+        {
+            if (place == null || place.anchorMin.x >= place.anchorMax.x || place.anchorMin.y >= place.anchorMax.y) return null;
+            Vector2 point = (place.anchorMin + place.anchorMax) * 0.5f;
+            GameObject top = null;
+            void Walk(Transform t)
+            {
+                if (!t.gameObject.activeSelf) return;
+                if (t is RectTransform r && r.GetComponent<Graphic>() is Graphic g && g.enabled && r.anchorMin.x <= point.x && point.x <= r.anchorMax.x
+                    && r.anchorMin.y <= point.y && point.y <= r.anchorMax.y) top = t.gameObject;
+                foreach (var child in t.children) Walk(child);
+            }
+            foreach (var root in all.Where(g => g.inScene && g.transform.parent == null).ToList()) Walk(root.transform);
+            return top;
         }
 
         public static bool Press(string name, bool down)
