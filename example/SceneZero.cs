@@ -487,23 +487,20 @@ public static class SceneZero
         // Difficulty
         // Side by side on the screen; each lock lies over its button, drawn later, and takes its taps.
         var selector = Add<DifficultySelector>(Ui("DifficultySelector", Panel(PanelID.Difficulty)));
-        var places = new RectTransform[3];
+        GameObject Place(Component c, int d)
+        {
+            var rect = (RectTransform)c.transform;
+            rect.anchorMin = new Vector2(0.1f + 0.3f * d, 0.4f);
+            rect.anchorMax = new Vector2(0.3f + 0.3f * d, 0.6f);
+            return c.gameObject;
+        }
         for (int d = 0; d < 3; d++)
         {
             int difficulty = d;
-            places[d] = (RectTransform)Btn(new[] { "Easy", "Medium", "Hard" }[d], selector.transform, () => { sounds.Play3DAudio("UI_Start"); TapToPlay.instance.StartGame(difficulty); }).transform;
-            places[d].anchorMin = new Vector2(0.1f + 0.3f * d, 0.4f);
-            places[d].anchorMax = new Vector2(0.3f + 0.3f * d, 0.6f);
+            Place(Btn(new[] { "Easy", "Medium", "Hard" }[d], selector.transform, () => { sounds.Play3DAudio("UI_Start"); TapToPlay.instance.StartGame(difficulty); }), d);
         }
-        GameObject Lock(string name, RectTransform over)
-        {
-            var rect = (RectTransform)Label(name, selector.transform, "LOCKED").transform;
-            rect.anchorMin = over.anchorMin;
-            rect.anchorMax = over.anchorMax;
-            return rect.gameObject;
-        }
-        selector.mediumLock = Lock("MediumLock", places[1]);
-        selector.hardLock = Lock("HardLock", places[2]);
+        selector.mediumLock = Place(Label("MediumLock", selector.transform, "LOCKED"), 1);
+        selector.hardLock = Place(Label("HardLock", selector.transform, "LOCKED"), 2);
 
         // Upgrades
         var upgradesScreen = Add<UpgradesScreen>(Ui("UpgradesScreen", Panel(PanelID.Upgrades)));

@@ -103,7 +103,7 @@ namespace UnityEngine
                     && r.anchorMin.y <= point.y && point.y <= r.anchorMax.y) top = t.gameObject;
                 foreach (var child in t.children) Walk(child);
             }
-            foreach (var root in all.Where(g => g.inScene && g.transform.parent == null).ToList()) Walk(root.transform);
+            foreach (var root in all.Where(g => g.inScene && g.transform.parent == null)) Walk(root.transform);
             return top;
         }
 
