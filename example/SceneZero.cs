@@ -229,11 +229,11 @@ public static class SceneZero
         experience.levelCompleteExperienceGain = Ints(100, 150, 200);
         Add<CashManager>(managers).levelCompleteCashGain = Ints(100, 200, 300);
         var upgrades = Add<UpgradeManager>(managers);
-        upgrades.healthCosts = new[] { 100, 200, 400, 800, 0 };
+        upgrades.healthCosts = new[] { 100, 200, 400, 800 };
         upgrades.extraHealthAmounts = new[] { 0, 25, 50, 75, 100 };
-        upgrades.damageCosts = new[] { 100, 200, 400, 800, 0 };
+        upgrades.damageCosts = new[] { 100, 200, 400, 800 };
         upgrades.extraDamageAmounts = new[] { 0, 2, 4, 6, 8 };
-        upgrades.speedCosts = new[] { 100, 200, 400, 800, 0 };
+        upgrades.speedCosts = new[] { 100, 200, 400, 800 };
         upgrades.extraSpeedAmounts = new[] { 1f, 1.2f, 1.4f, 1.6f, 1.8f };
         Add<SwipeManager>(managers).minSwipeLength = 100f;
 

@@ -302,13 +302,13 @@ public abstract class BaseCar : MonoBehaviour
 
                     if (posX < leftRotClampPoint)
                     {
-                        float clampedTurnAmount = Mathf.Lerp(maxTurnAngle, 0, (posX - leftRotClampPoint) / roadManager.stopTurningWidth);
+                        float clampedTurnAmount = Mathf.Lerp(maxTurnAngle, 0, (leftRotClampPoint - posX) / roadManager.stopTurningWidth);
                         if (Mathf.Abs(desiredTurnAngle) > clampedTurnAmount && desiredTurnAngle < 0)
                             desiredTurnAngle = -clampedTurnAmount;
                     }
                     else if (posX > rightRotClampPoint)
                     {
-                        float clampedTurnAmount = Mathf.Lerp(maxTurnAngle, 0, (rightRotClampPoint - posX) / roadManager.stopTurningWidth);
+                        float clampedTurnAmount = Mathf.Lerp(maxTurnAngle, 0, (posX - rightRotClampPoint) / roadManager.stopTurningWidth);
                         if (Mathf.Abs(desiredTurnAngle) > clampedTurnAmount && desiredTurnAngle > 0)
                             desiredTurnAngle = clampedTurnAmount;
                     }
@@ -353,7 +353,7 @@ public abstract class BaseCar : MonoBehaviour
             }
 
             //this is to fix the bug of the wheel cells rotating during a 3 point turn
-            if (Mathf.Abs(wheelGrounding[0].localPosition.x) < 0.01f)
+            if (wheelGrounding.Length > 0 && Mathf.Abs(wheelGrounding[0].localPosition.x) < 0.01f)
             {
                 ResetWheels();
             }

@@ -161,7 +161,7 @@ public class BaseShooter : MonoBehaviour
 		}
 
 		//if waiting for target cannot find new target or is manual, just wait
-        if( bulletsLeftInClip == 0 )
+        if( bulletsLeftInClip <= 0 )
         {
             if( !waitingForTarget || !autoShoot)
             {
@@ -177,7 +177,7 @@ public class BaseShooter : MonoBehaviour
 			return;
 		}
 
-		if( bulletsLeftInClip != 0 )
+		if( bulletsLeftInClip > 0 )
 		{
             if( target != null )
             {
@@ -227,7 +227,7 @@ public class BaseShooter : MonoBehaviour
 	public bool ManualShoot( Ray a_lookRay )
 	{
 		// different shooters have different amounts of guns and clipsizes
-		if( bulletsLeftInClip != 0 )
+		if( bulletsLeftInClip > 0 )
 		{
 			shootWaitTime -= Time.deltaTime;
 
@@ -246,7 +246,7 @@ public class BaseShooter : MonoBehaviour
 					bulletsLeftInClip--;
 				}
 
-				if( bulletsLeftInClip == 0 )
+				if( bulletsLeftInClip <= 0 )
 				{
 					character.characterAnimator.SetBool( "3PShooting", false );
 					character.characterAnimator.SetTrigger( "3PReload" );
@@ -368,7 +368,7 @@ public class BaseShooter : MonoBehaviour
             bulletsLeftInClip--;
 		}
 
-		if( bulletsLeftInClip == 0 )
+		if( bulletsLeftInClip <= 0 )
 		{
 			StartCoroutine( ReloadWeapon() );
 		}

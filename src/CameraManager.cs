@@ -125,6 +125,8 @@ public class CameraManager : MonoBehaviour
 
 	public void SetSceneColors(Color skyColor, Color fogColor, float fogNear, float fogFar, float duration)
 	{
+		if( transitionCoroutine != null )
+			StopCoroutine( transitionCoroutine );
 		transitionCoroutine = LerpSceneColors( skyColor, fogColor, fogNear, fogFar, duration );
 		StartCoroutine( transitionCoroutine );
 	}
@@ -154,6 +156,11 @@ public class CameraManager : MonoBehaviour
 
 			yield return null;
 		}
+
+		mainCamera.backgroundColor = skyColor;
+		RenderSettings.fogColor = fogColor;
+		RenderSettings.fogStartDistance = fogNear;
+		RenderSettings.fogEndDistance = fogFar;
 
 		yield return null;
 	}

@@ -208,7 +208,7 @@ public class EnemyCar : BaseCar
 
         if (findFreeSpace && needJumpNow)
         {
-            desiredX = leftTrackPoint + playerX;
+            desiredX = playerX - leftTrackPoint;
         }
 
         base.CarCollision(a_pushedRight, a_speed, a_otherSpeed, a_piercesSpeedBoost);

@@ -35,6 +35,7 @@ public class LocalisedImageSwitch : MonoBehaviour
         }
         else
         {
+            loadedImage = false;
             // With overrideSprite null, the Image falls back to its own sprite.
             imageToSwitch.overrideSprite = null;
         }

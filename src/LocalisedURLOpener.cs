@@ -14,13 +14,13 @@ public class LocalisedURLOpener : MonoBehaviour
     }
 
     /// <summary>
-    /// defaultUrlToOpen is used only when the entry is found but empty.
+    /// defaultUrlToOpen is used when the entry is missing or empty.
     /// </summary>
     public void RefreshText()
     {
         bool BoolVal;
         float? FloatVal;
-        if (LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out BoolVal, out FloatVal) && string.IsNullOrEmpty(urlToOpen))
+        if (!LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out BoolVal, out FloatVal) || string.IsNullOrEmpty(urlToOpen))
         {
             urlToOpen = defaultUrlToOpen;
         }

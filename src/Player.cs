@@ -391,7 +391,7 @@ public class Player : BaseCar
 
     public override void TakeDamage(int a_damage, bool a_piercesSpeedBoost)
     {
-        base.TakeDamage(a_damage, false);
+        base.TakeDamage(a_damage, a_piercesSpeedBoost);
 
         healthBar.value = health;
     }

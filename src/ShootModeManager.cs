@@ -35,20 +35,20 @@ public class ShooterManager : MonoBehaviour {
         shotgunParticles.bulletImpactPool = new RecycleStack();
         shotgunParticles.bulletTrailPool = new RecycleStack();
         shotgunParticles.muzzleFlashParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
-        shotgunParticles.bulletImpactParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
-        shotgunParticles.bulletTrailParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
+        shotgunParticles.bulletImpactParticle = shotgunParticles.bulletImpact.GetComponent<Particle>();
+        shotgunParticles.bulletTrailParticle = shotgunParticles.bulletTrail.GetComponent<Particle>();
         machineGunParticles.muzzleFlashPool = new RecycleStack();
         machineGunParticles.bulletImpactPool = new RecycleStack();
         machineGunParticles.bulletTrailPool = new RecycleStack();
-        machineGunParticles.muzzleFlashParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
-        machineGunParticles.bulletImpactParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
-        machineGunParticles.bulletTrailParticle = shotgunParticles.muzzleFlash.GetComponent<Particle>();
+        machineGunParticles.muzzleFlashParticle = machineGunParticles.muzzleFlash.GetComponent<Particle>();
+        machineGunParticles.bulletImpactParticle = machineGunParticles.bulletImpact.GetComponent<Particle>();
+        machineGunParticles.bulletTrailParticle = machineGunParticles.bulletTrail.GetComponent<Particle>();
         policePistolParticles.muzzleFlashPool = new RecycleStack();
         policePistolParticles.bulletImpactPool = new RecycleStack();
         policePistolParticles.bulletTrailPool = new RecycleStack();
         policePistolParticles.muzzleFlashParticle = policePistolParticles.muzzleFlash.GetComponent<Particle>();
-        policePistolParticles.bulletImpactParticle = policePistolParticles.muzzleFlash.GetComponent<Particle>();
-        policePistolParticles.bulletTrailParticle = policePistolParticles.muzzleFlash.GetComponent<Particle>();
+        policePistolParticles.bulletImpactParticle = policePistolParticles.bulletImpact.GetComponent<Particle>();
+        policePistolParticles.bulletTrailParticle = policePistolParticles.bulletTrail.GetComponent<Particle>();
 
         instance = this;
     }

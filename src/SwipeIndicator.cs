@@ -37,6 +37,11 @@ public class SwipeIndicator : MonoBehaviour
         flashWait = new WaitForSeconds(flashDuration);
     }
 
+    void OnDestroy()
+    {
+        SwipeManager.OnSwipeDetected -= OnSwipe;
+    }
+
     /// <summary>
     /// Swipes are ignored while the player animation plays.
     /// </summary>
@@ -44,17 +49,19 @@ public class SwipeIndicator : MonoBehaviour
     {
         if (!Player.instance.animationPlaying)
         {
-            // Once an arrow has finished flashing, the next swipe only clears its flag and takes
-            // no turn.
+            // Once an arrow has finished flashing, the next swipe only clears its flag, hides it and
+            // takes no turn.
             if (leftIndicatorDisplayed && leftFlash == null)
             {
                 leftIndicatorDisplayed = false;
+                leftArrow.gameObject.SetActive(false);
                 return;
             }
 
             if (rightIndicatorDisplayed && rightFlash == null)
             {
                 rightIndicatorDisplayed = false;
+                rightArrow.gameObject.SetActive(false);
                 return;
             }
 

@@ -50,9 +50,18 @@ public class UpgradesScreen : MonoBehaviour
          }
       }
 
-      healthCost.text = UpgradeManager.instance.healthCosts[UpgradeManager.instance.healthUpgrade].ToString ();
-      damageCost.text = UpgradeManager.instance.damageCosts[UpgradeManager.instance.damageUpgrade].ToString ();
-      speedCost.text = UpgradeManager.instance.speedCosts[UpgradeManager.instance.speedUpgrade].ToString ();
+      if (UpgradeManager.instance.healthUpgrade < 4)
+      {
+         healthCost.text = UpgradeManager.instance.healthCosts[UpgradeManager.instance.healthUpgrade].ToString ();
+      }
+      if (UpgradeManager.instance.damageUpgrade < 4)
+      {
+         damageCost.text = UpgradeManager.instance.damageCosts[UpgradeManager.instance.damageUpgrade].ToString ();
+      }
+      if (UpgradeManager.instance.speedUpgrade < 4)
+      {
+         speedCost.text = UpgradeManager.instance.speedCosts[UpgradeManager.instance.speedUpgrade].ToString ();
+      }
 
       if (UpgradeManager.instance.healthUpgrade >= 4)
       {

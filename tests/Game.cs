@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -26,7 +25,6 @@ static class Game
         AudioController.Playing.Clear();
         AudioController.Played.Clear();
         Application.LastURL = null;
-        typeof(SwipeManager).GetField("OnSwipeDetected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Engine.Errors.Clear();
         Program.Start(seed);
     }

@@ -65,7 +65,9 @@ public class JobTests
         Game.Run("press RightTapZone");
         Assert.Equal(TapMoveZoneManager.eTapState.UNPRESSED, TapMoveZoneManager.instance.tapState);
         Game.Run("release RightTapZone");
-        Game.Frames(120);
+        Assert.True(Game.Until(() => player.root.position.x < RoadManager.instance.GetLeftStopTurningPoint(player.root.position.z)
+            && player.desiredTurnAngle > -player.maxTurnAngle, 120));
+        Game.Frames(60);
         Assert.Contains("Bump_Pothole", player.bodyAnimator.triggers);
         Assert.True(player.health < 100);
         Assert.True(player.root.position.x > RoadManager.instance.GetLeftCollisionPoint(player.root.position.z) - 1f);
@@ -135,11 +137,12 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_Traffic_AParkedCarHurtsAndSparks()
+    public void Job06_Traffic_AParkedCarHurtsAndSparksEvenThroughASpeedBoost()
     {
         Game.Launch();
         Game.StartRound();
         EnemyManager.instance.maxEnemiesAtOnce.value = 0;
+        player.SpeedBoost(30f, 12f, 1f, new GameObject("SpeedEffect"), 10f, 0f);
         var parked = Engine.SceneObjects.Where(g => g.name == "ParkedCar" && g.activeInHierarchy)
             .Select(g => g.transform).Where(t => t.position.z > player.root.position.z + 10).OrderBy(t => t.position.z).First();
         player.root.position = new Vector3(parked.position.x - 0.5f, 0, parked.position.z - 6f);
@@ -399,6 +402,11 @@ public class JobTests
         Assert.Equal("https://example.com/trailer", Application.LastURL);
         Game.Run("click MoreGames");
         Assert.Equal("https://example.com/more-games", Application.LastURL);
+        var trailer = Engine.Find("TrailerLink").GetComponent<LocalisedURLOpener>();
+        trailer.CSVLineNo = 9;
+        trailer.RefreshText();
+        Game.Run("click Trailer");
+        Assert.Equal("https://example.com/trailer", Application.LastURL);
         Game.Launch(0, ("Reg", (object)"GB"));
         Assert.Equal("COMING SOON", Game.Text("ReleaseText"));
         Game.NoErrors();

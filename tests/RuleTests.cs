@@ -65,6 +65,11 @@ public class RuleTests
         Assert.False(UpgradeManager.instance.Upgrade(UpgradeType.HEALTH));
         Assert.Equal(5000, CashManager.instance.cash);
         Assert.Equal(4, PlayerPrefs.GetInt("healthUpgrade"));
+        Game.Launch(0, ("healthUpgrade", (object)4));
+        Game.Run("click UpgradesMenu");
+        Assert.NotNull(Engine.Find("HealthFull"));
+        Assert.Equal("100", Game.Text("DamageCost"));
+        Game.NoErrors();
     }
 
     [Fact]
@@ -314,5 +319,22 @@ public class RuleTests
         Assert.True(passing.transform.position.z > 25f);
         Game.Frames(60);
         Assert.False(passing.activeSelf);
+    }
+
+    [Fact]
+    public void Shooter_AClipThatTheShotsDoNotDivideStillRunsOutAndReloads()
+    {
+        Game.Launch();
+        var weapon = ShootModeManager.instance.shooterWeaponToUse;
+        weapon.clipSize = 5;
+        weapon.numberOfShotsAtATime = 2;
+        Game.Frames(70);
+        var aim = new Ray(Vector3.zero, Vector3.forward);
+        int shots = 0;
+        for (int i = 0; i < 50; i++, Game.Frames(1))
+            if (weapon.ManualShoot(aim)) shots++;
+        Assert.Equal(3, shots);
+        Assert.True(Game.Until(() => weapon.ManualShoot(aim), 60));
+        Game.NoErrors();
     }
 }

@@ -238,6 +238,11 @@ namespace UnityEngine
         {
             if (c != null) c.done = true;
         }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            foreach (var c in Engine.coroutines) if (c.owner == this && c.stack.Contains(routine)) c.done = true;
+        }
     }
 
     public class YieldInstruction { }
