@@ -319,7 +319,7 @@ public abstract class BaseCar : MonoBehaviour
 
             if (!animationPlaying)
             {
-                trackTurnAngle = roadManager.GetTrackAngle(root.position.z, root.position.x) * 57.29578f;
+                trackTurnAngle = roadManager.GetTrackAngle(root.position.z, root.position.x) * Mathf.Rad2Deg;
                 if (trackTurnAngle < -90f || trackTurnAngle > 90f)  
                 {
                     trackTurnAngle = 0f;

@@ -257,7 +257,7 @@ public class Player : BaseCar
 
         ExperienceManager.instance.AddExperience((int)(experienceDistanceMultiplier.value * DistanceUI.instance.distanceMultiplier * root.position.z));
         CashManager.instance.AddCash((int)(cashDistanceMultiplier * DistanceUI.instance.distanceMultiplier * root.position.z));
-        ScreenCover.Instances[0].FadeOn(cameraDeath.outroDuration, Color.black);
+        ScreenCover.Instances[(int)ScreenCoverIDs.Main].FadeOn(cameraDeath.outroDuration, Color.black);
     }
 
     protected override void OnDeathFinished()

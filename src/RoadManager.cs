@@ -226,7 +226,7 @@ public class RoadManager : MonoBehaviour {
 
 		CameraManager.instance.chasePoint.parent = null;
 		CameraManager.instance.gameFinished = true;
-		ScreenCover.Instances[0].FadeOn(2.5f, Color.black);
+		ScreenCover.Instances[(int)ScreenCoverIDs.Main].FadeOn(2.5f, Color.black);
 		Player.instance.inputEnabled = false;
 		StartCoroutine(DisplayEndOfRound());
 	}

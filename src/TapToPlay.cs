@@ -24,10 +24,10 @@ public class TapToPlay : MonoBehaviour
         // every fadeDuration.
         tapToPlayFlash.DOFade(fadeMinAlpha, fadeDuration).SetLoops(-1, LoopType.Yoyo).SetEase(fadeEase);
 
-        ScreenCover.Instances[0].FadeOn(0.01f, Color.black);
+        ScreenCover.Instances[(int)ScreenCoverIDs.Main].FadeOn(0.01f, Color.black);
         CameraManager.instance.SetCitySceneColors(0.05f);
-        ScreenCover.Instances[3].FadeOn(0.05f, CameraManager.instance.cityVignetteColor); //Vignette
-        ScreenCover.Instances[2].FadeOn(0.05f, CameraManager.instance.cityGlowColor); //Glow
+        ScreenCover.Instances[(int)ScreenCoverIDs.Vignette].FadeOn(0.05f, CameraManager.instance.cityVignetteColor);
+        ScreenCover.Instances[(int)ScreenCoverIDs.TopGlow].FadeOn(0.05f, CameraManager.instance.cityGlowColor);
     }
 
     /// <summary>
