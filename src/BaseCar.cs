@@ -145,7 +145,7 @@ public abstract class BaseCar : MonoBehaviour
         //instantiate the people within the car
         foreach (GameObject charPrefab in peoplePrefabs)
         {
-            GameObject spawnedCharacter = (GameObject)Instantiate(charPrefab, peopleSpawnParent);
+            GameObject spawnedCharacter = Instantiate(charPrefab, peopleSpawnParent);
             spawnedCharacter.transform.localPosition = peopleSpawnPos;
         }
 
@@ -159,10 +159,10 @@ public abstract class BaseCar : MonoBehaviour
 
             Vector3 posOffset = new Vector3(0, -midWheelToGroundDistance, 0);
             GameObject spawnedRightParticle =
-                (GameObject) Instantiate(wheelSpinParticles, nonTurningWheels[0].position + posOffset,
+                Instantiate(wheelSpinParticles, nonTurningWheels[0].position + posOffset,
                     useRotation ? nonTurningWheels[0].rotation : Quaternion.identity);
             GameObject spawnedLeftParticle =
-                (GameObject) Instantiate(wheelSpinParticles, nonTurningWheels[1].position + posOffset,
+                Instantiate(wheelSpinParticles, nonTurningWheels[1].position + posOffset,
                     useRotation ? nonTurningWheels[1].rotation : Quaternion.identity);
             if (particleController.attachToParent)
             {
@@ -198,7 +198,7 @@ public abstract class BaseCar : MonoBehaviour
             Particle particleController = damageParticles[i].GetComponent<Particle>();
             Quaternion rotation = particleController.useParentRotation ? root.rotation : Quaternion.identity;
 
-            newParticles[i] = (GameObject)Instantiate(damageParticles[i], root.position, rotation);
+            newParticles[i] = Instantiate(damageParticles[i], root.position, rotation);
             if (particleController.attachToParent)
             {
                 newParticles[i].transform.SetParent(root);
@@ -592,8 +592,7 @@ public abstract class BaseCar : MonoBehaviour
             directionModifier = -1;
         }
 
-        float collisionTurnAngle = directionModifier * collisionForce * otherSpeed;
-        this.collisionTurnAngle += collisionTurnAngle;
+        this.collisionTurnAngle += directionModifier * collisionForce * otherSpeed;
         this.deathDirection = directionModifier;
         if (!isDead) this.collisionTurnAngle = Mathf.Clamp(this.collisionTurnAngle, -maxCollisionTurnAngle, maxCollisionTurnAngle);
 

@@ -57,7 +57,7 @@ public class EndOfRound : MonoBehaviour
         // 300 and 150 XP, it starts at 0.25.
         var intialLevelXP = ExperienceManager.instance.GetExperienceToLevel(ExperienceManager.instance.GetLevelAtExperience(ExperienceManager.instance.lastExperience));
         var lastLevelXP = ExperienceManager.instance.GetExperienceToLevel(ExperienceManager.instance.GetLevelAtExperience(ExperienceManager.instance.lastExperience) + 1);
-        experienceFillBar.fillAmount = (float)(ExperienceManager.instance.lastExperience - intialLevelXP) / (float)(lastLevelXP - intialLevelXP);
+        experienceFillBar.fillAmount = (float)(ExperienceManager.instance.lastExperience - intialLevelXP) / (lastLevelXP - intialLevelXP);
 
         levelText.text = ExperienceManager.instance.GetLevelAtExperience(ExperienceManager.instance.lastExperience).ToString();
 
@@ -106,7 +106,7 @@ public class EndOfRound : MonoBehaviour
             int currentXP = (int)Mathf.Lerp(em.lastExperience, em.experience, t / experienceFillDuration);
             int currentLevel = em.GetLevelAtExperience(currentXP);
             int currentXPToLevel = em.GetExperienceToLevel(currentLevel);
-            float barFillAmount = (float)(currentXP - currentXPToLevel) / (float)(em.GetExperienceToLevel(currentLevel + 1) - currentXPToLevel);
+            float barFillAmount = (float)(currentXP - currentXPToLevel) / (em.GetExperienceToLevel(currentLevel + 1) - currentXPToLevel);
             // A full bar is drawn empty to mark the level-up.
             if (barFillAmount < 1)
             {
@@ -125,7 +125,7 @@ public class EndOfRound : MonoBehaviour
 
         int level = em.GetLevelAtExperience(em.experience);
         int xpToLevel = em.GetExperienceToLevel(level);
-        float fillAmount = (float)(em.experience - xpToLevel) / (float)(em.GetExperienceToLevel(level + 1) - xpToLevel);
+        float fillAmount = (float)(em.experience - xpToLevel) / (em.GetExperienceToLevel(level + 1) - xpToLevel);
         if (!ExperienceManager.instance.maxLevel)
         {
             experienceFillBar.fillAmount = fillAmount;

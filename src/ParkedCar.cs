@@ -30,7 +30,7 @@ public class ParkedCar : MonoBehaviour
         if(artPrefabs.Length > 0)
         {
 
-            GameObject artObject = (GameObject)GameObject.Instantiate(artPrefabs[Random.Range(0, artPrefabs.Length)]);
+            GameObject artObject = GameObject.Instantiate(artPrefabs[Random.Range(0, artPrefabs.Length)]);
             artObject.transform.SetParent(artContainer, false);
         }
     }

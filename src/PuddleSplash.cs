@@ -14,7 +14,7 @@ public class PuddleSplash : MonoBehaviour
 
         Vector3 spawnPosition = transform.position + new Vector3(0, a_groundOffset, 0);
 
-        GameObject spawnParticle = (GameObject)GameObject.Instantiate(a_puddleSplashParticle, spawnPosition, useParentRotation ? transform.rotation : Quaternion.identity);
+        GameObject spawnParticle = GameObject.Instantiate(a_puddleSplashParticle, spawnPosition, useParentRotation ? transform.rotation : Quaternion.identity);
 
         if (particleStats.attachToParent)
         {

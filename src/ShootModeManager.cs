@@ -586,8 +586,6 @@ public class ShootModeManager : MonoBehaviour {
 
     public bool ScreenSpaceCheckTarget(Vector3 offset) {
         Ray ray = gameCamera.ViewportPointToRay(reticleScreenPos + offset);
-        bool lastTarget = Physics.Raycast(ray, 15f, enemyLayers);
-
-        return lastTarget;
+        return Physics.Raycast(ray, 15f, enemyLayers);
     }
 }
