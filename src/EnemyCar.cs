@@ -191,24 +191,24 @@ public class EnemyCar : BaseCar
 
     public override void CarCollision(bool a_pushedRight, float a_speed, float a_otherSpeed, bool a_piercesSpeedBoost)
     {
-        float playerX = root.position.x;
-        float enemyX = player.root.position.x;
+        float carX = root.position.x;
+        float playerX = player.root.position.x;
         float leftTrackPoint = roadManager.GetLeftTrackPoint(root.position.z);
         float worldDesiredX = leftTrackPoint + desiredX;
 
         AudioController.Play("Enemy_Vehicle_Impact", root);
 
-        desiredXMoveDir = enemyX < playerX;
+        desiredXMoveDir = playerX < carX;
 
         MoveDesiredXPos(leftTrackPoint);
 
-        bool initialDirectionRight = (worldDesiredX - playerX) > 0.0f;
-        bool findFreeSpace = ((enemyX - playerX) > 0.0f) == initialDirectionRight;
-        bool needJumpNow = initialDirectionRight ? worldDesiredX > enemyX : worldDesiredX < enemyX;
+        bool initialDirectionRight = (worldDesiredX - carX) > 0.0f;
+        bool findFreeSpace = ((playerX - carX) > 0.0f) == initialDirectionRight;
+        bool needJumpNow = initialDirectionRight ? worldDesiredX > playerX : worldDesiredX < playerX;
 
         if (findFreeSpace && needJumpNow)
         {
-            desiredX = playerX - leftTrackPoint;
+            desiredX = carX - leftTrackPoint;
         }
 
         base.CarCollision(a_pushedRight, a_speed, a_otherSpeed, a_piercesSpeedBoost);

@@ -239,15 +239,15 @@ public class RoadManager : MonoBehaviour {
 
 	public void AddSideTrackSegment(bool a_right) {
 		TrackSegment.ConnectionPoint nodeToTurnOn = null;
-		float closestDot = Mathf.Infinity;
+		float closestDistance = Mathf.Infinity;
 		for (int i = 0; i < existingTrackSegments.Count; i++) {
 			foreach (TrackSegment.ConnectionPoint nodePoint in existingTrackSegments[i].connectionPoints) {
 				if (nodePoint.onLeft == a_right) {
 					continue;
 				}
-				float dot = Mathf.Abs(nodePoint.point.position.z - player.position.z);
-				if (dot < closestDot) {
-					closestDot = dot;
+				float distance = Mathf.Abs(nodePoint.point.position.z - player.position.z);
+				if (distance < closestDistance) {
+					closestDistance = distance;
 					nodeToTurnOn = nodePoint;
 				}
 			}
