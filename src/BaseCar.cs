@@ -172,10 +172,10 @@ public abstract class BaseCar : MonoBehaviour
 
             wheelSpinSpawnedParticles[0] = spawnedRightParticle.GetComponent<ParticleSystem>();
             wheelSpinSpawnedParticles[1] = spawnedLeftParticle.GetComponent<ParticleSystem>();
-            ParticleSystem.EmissionModule em2 = wheelSpinSpawnedParticles[0].emission;
-            em2.enabled = false;
-            em2 = wheelSpinSpawnedParticles[1].emission;
-            em2.enabled = false;
+            ParticleSystem.EmissionModule emissionModule = wheelSpinSpawnedParticles[0].emission;
+            emissionModule.enabled = false;
+            emissionModule = wheelSpinSpawnedParticles[1].emission;
+            emissionModule.enabled = false;
 
             wheelSpinSpawnedTrails[0] = spawnedRightParticle.GetComponent<SmoothTrail>();
             wheelSpinSpawnedTrails[1] = spawnedLeftParticle.GetComponent<SmoothTrail>();
@@ -382,10 +382,10 @@ public abstract class BaseCar : MonoBehaviour
     public void SetWheelSpinActive(bool a_active)
     {
         wheelSpinActive = a_active;
-        ParticleSystem.EmissionModule em2 = wheelSpinSpawnedParticles[0].emission;
-        em2.enabled = a_active;
-        em2 = wheelSpinSpawnedParticles[1].emission;
-        em2.enabled = a_active;
+        ParticleSystem.EmissionModule emissionModule = wheelSpinSpawnedParticles[0].emission;
+        emissionModule.enabled = a_active;
+        emissionModule = wheelSpinSpawnedParticles[1].emission;
+        emissionModule.enabled = a_active;
         wheelSpinSpawnedTrails[0].Emit = a_active;
         wheelSpinSpawnedTrails[1].Emit = a_active;
 

@@ -463,15 +463,15 @@ public class RoadManager : MonoBehaviour {
 		List<GameObject> trackTypes = GetTrackList(lastSegment.width, lastSegment.forest);
 		int trackSegment = Mathf.FloorToInt(Random.Range(0f, trackTypes.Count - 0.0001f));
 		GameObject newObject = trackTypes[trackSegment];
-		TrackSegment newTrackSegment2 = newObject.GetComponent<TrackSegment>();
+		TrackSegment pooledTrackSegment = newObject.GetComponent<TrackSegment>();
 		newObject.transform.position = spawnPos;
 		newObject.transform.rotation = lastSegment.transform.rotation;
 		trackTypes[trackSegment].SetActive(true);
 		if (a_lastSegment == null) {
-			existingTrackSegments.Add(newTrackSegment2);
+			existingTrackSegments.Add(pooledTrackSegment);
 		}
 		trackTypes.RemoveAt(trackSegment);
-		return newTrackSegment2;
+		return pooledTrackSegment;
 	}
 
 	List<GameObject> GetTrackList(TrackSegment.WidthType a_width, bool a_forest) {

@@ -182,7 +182,7 @@ public class ShootModeManager : MonoBehaviour {
         get;
         private set;
     }
-    public Animator reticleAnimator2 {
+    public Animator reticleHitAnimator {
         get;
         private set;
     }
@@ -198,7 +198,7 @@ public class ShootModeManager : MonoBehaviour {
         RecoilVec = Vector3.zero;
         reticleImages = reticleT.GetComponentsInChildren<Image>();
         reticleAnimator = reticleT.GetComponent<Animator>();
-        reticleAnimator2 = reticleT.transform.FindChild("Hit").GetComponent<Animator>();
+        reticleHitAnimator = reticleT.transform.FindChild("Hit").GetComponent<Animator>();
     }
 
     private void Awake() {
@@ -306,7 +306,7 @@ public class ShootModeManager : MonoBehaviour {
                     carHit.bodyAnimator.SetFloat("BumpStrength", 0.1f);
                     carHit.bodyAnimator.SetTrigger("Bump_Right");
 
-                    reticleAnimator2.SetTrigger("OnHit");
+                    reticleHitAnimator.SetTrigger("OnHit");
                 }
             }
 
